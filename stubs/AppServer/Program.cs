@@ -32,6 +32,7 @@ namespace AppServer
         }
     }
 
+    // Mono's dispatcher sends a FaultException's own text only with exception detail switched on.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KAcPlanHWCF : IKAcPlanHWCF
     {
