@@ -62,8 +62,8 @@ namespace KAcPlanHBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // Only a result of 1 is treated as a login failure. ProgramLogin itself returns 0 when
-            // the login call fails on communication or timeout, so that case does not throw here.
+            // Only a result of 1 is treated as a login failure. ProgramLogin also returns 1 when
+            // the login call fails on communication or timeout, so that case throws here too.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -72,21 +72,24 @@ namespace KAcPlanHBD
 
         /// <summary>
         /// Both values are saved so that InicializaServer can rebuild the channel later. Calling
-        /// this again replaces the channel field without closing the previous channel.
+        /// this again aborts the previous channel before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (this.com != null)
+                ((IClientChannel)this.com).Abort();
 
             ServiceWrapper<IKAcPlanHWCF> wrapper = new ServiceWrapper<IKAcPlanHWCF>(valueA, valueB);
             this.com = wrapper.Channel;
         }
 
         /// <summary>
-        /// Forwards to the server. On a communication or timeout failure, it logs in again and
-        /// retries once. A failure in the retry leaves the method as the WCF exception itself,
-        /// because sibling catch clauses do not handle exceptions thrown from a catch block.
+        /// Forwards to the server. On a communication failure, it logs in again and retries once;
+        /// on a timeout it logs in again and reports the inactivity message. A failure in the retry
+        /// leaves the method as the WCF exception itself, because sibling catch clauses do not
+        /// handle exceptions thrown from a catch block.
         /// </summary>
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -119,13 +122,10 @@ namespace KAcPlanHBD
             }
             catch (TimeoutException e)
             {
+                // The updates may have been applied before the reply timed out, so they are not sent
+                // again.
                 InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (ret == null)
-                    return DBNull.Value;
-
-                return ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -404,19 +404,19 @@ namespace KAcPlanHBD
             }
             catch (CommunicationException ex)
             {
-                // On communication or timeout failure, the method returns 0 with the exception
-                // text instead of throwing. The output value is the integer 0, not an array.
+                // On communication or timeout failure, the method returns the failure code 1 with the
+                // exception text instead of throwing. The output value is the integer 0, not an array.
                 p_data_out = 0;
                 p_txtError = ex.Message;
 
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
 
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -605,9 +605,9 @@ namespace KAcPlanHBD
         }
 
         /// <summary>
-        /// The input must be an object[]. On a communication or timeout failure, the method logs in
-        /// again and runs the statement a second time. If the first attempt reached the server
-        /// before the link failed, the statement may have run twice.
+        /// The input must be an object[]. On a communication failure, the method logs in again and
+        /// runs the statement a second time. On a timeout it logs in again and reports the
+        /// inactivity message without sending the statement again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -641,13 +641,9 @@ namespace KAcPlanHBD
             }
             catch (TimeoutException ex)
             {
+                // The statement may have run before the reply timed out, so it is not sent again.
                 InicializaServer();
-
-                lDataIN = (object[])pDataIN;
-                ret = com.EjecutarSQL(lDataIN, out lDataOUT, out pStError);
-                pDataOUT = lDataOUT;
-
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -691,7 +687,7 @@ namespace KAcPlanHBD
         }
 
         /// <summary>
-        /// Like EjecutarSQL, this logs in again once and repeats the call on communication or
+        /// This logs in again once and repeats the call on communication or
         /// timeout failure. A second failure propagates as the raw WCF exception.
         /// </summary>
         public int Progreso(object pDataIn, out object pDataOut, out string pStError)

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KAcPlanHBD.Tests
@@ -22,7 +24,7 @@ namespace KAcPlanHBD.Tests
         private static readonly string[] Providers = { "Clientes", "Pedidos" };
         private readonly string port;
         private readonly TextWriter console = Console.Out;
-        private readonly StringWriter served = new StringWriter();
+        private readonly Delay served = new Delay();
         private readonly List<KAcPlanH> callers = new List<KAcPlanH>();
         private ServiceHost host;
 
@@ -56,6 +58,30 @@ namespace KAcPlanHBD.Tests
             object dataOut;
             string error;
             Assert.Equal(0, caller.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+        }
+
+        /// <summary>The server's console: it holds back the line of Operation's next call, and so its reply.</summary>
+        private class Delay : StringWriter
+        {
+            public string Operation;
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (Operation != null && value.StartsWith(Operation))
+                {
+                    Operation = null;
+                    Thread.Sleep(2000);
+                }
+            }
+        }
+
+        /// <summary>The caller's next call of operation runs on the server, but its reply comes after the caller's timeout.</summary>
+        private void Late(KAcPlanH caller, string operation)
+        {
+            object channel = typeof(KAcPlanH).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(caller);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            served.Operation = operation;
         }
 
         /// <summary>A logged-in caller whose session the server has lost: the host restarted.</summary>
@@ -202,15 +228,27 @@ namespace KAcPlanHBD.Tests
                 caller.AS_GetRecords("Clientes", 2, out count, 0, "SELECT 2", ref parms, ref owner));
 
             caller = Broken();
-            Assert.Equal("d", caller.AS_ApplyUpdates("Clientes", "d", 1, out count, ref owner));
-
-            caller = Broken();
-            Assert.Equal(1, caller.EjecutarSQL(new object[] { "UPDATE t" }, out dataOut, out error));
-            Assert.Equal(new object[] { "UPDATE t" }, dataOut);
-
-            caller = Broken();
             Assert.Equal(1, caller.Progreso(new object[] { 75 }, out dataOut, out error));
             Assert.Equal(new object[] { 75 }, dataOut);
+        }
+
+        [Fact]
+        public void ChangeWhoseReplyTimesOutIsNotSentAgain()
+        {
+            object dataOut;
+            string error;
+            int count;
+            object owner = "od";
+            KAcPlanH caller = Connect();
+            Login(caller);
+            Late(caller, "EjecutarSQL");
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => caller.EjecutarSQL(new object[] { "UPDATE t" }, out dataOut, out error)).Message);
+            Late(caller, "AS_ApplyUpdates");
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => caller.AS_ApplyUpdates("Clientes", "d", 1, out count, ref owner)).Message);
+            Assert.Single(served.ToString().Split('\n'), line => line.StartsWith("EjecutarSQL"));
+            Assert.Single(served.ToString().Split('\n'), line => line.StartsWith("AS_ApplyUpdates"));
+
+            Assert.Equal(1, caller.EjecutarSQL(new object[] { "UPDATE u" }, out dataOut, out error));
         }
 
         [Fact]
@@ -224,7 +262,7 @@ namespace KAcPlanHBD.Tests
             Assert.Contains(Inactivity, Assert.Throws<COMException>(() => Broken().AS_Execute("Clientes", "x", ref value, ref value)).Message);
 
             KAcPlanH caller = Broken();
-            Assert.Equal(0, caller.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+            Assert.Equal(1, caller.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
             caller.Dispose();
