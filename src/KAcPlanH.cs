@@ -81,8 +81,7 @@ namespace KAcPlanHBD
             if (this.com != null)
                 ((IClientChannel)this.com).Abort();
 
-            ServiceWrapper<IKAcPlanHWCF> wrapper = new ServiceWrapper<IKAcPlanHWCF>(valueA, valueB);
-            this.com = wrapper.Channel;
+            this.com = new ServiceWrapper<IKAcPlanHWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
@@ -203,8 +202,7 @@ namespace KAcPlanHBD
             try
             {
 
-                object ret = com.AS_DataRequest(ProviderName, _Data);
-                return ret;
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (FaultException e)
             {
@@ -215,8 +213,7 @@ namespace KAcPlanHBD
                 // Only a lost connection is retried here. A timeout is reported with the
                 // inactivity message instead of logging in again.
                 InicializaServer();
-                object ret = com.AS_DataRequest(ProviderName, _Data);
-                return ret;
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (TimeoutException e)
             {
@@ -234,8 +231,7 @@ namespace KAcPlanHBD
             try
             {
 
-                object ret = com.AS_GetProviderNames();
-                return ret;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -244,8 +240,7 @@ namespace KAcPlanHBD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                object ret = com.AS_GetProviderNames();
-                return ret;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -262,8 +257,7 @@ namespace KAcPlanHBD
         {
             try
             {
-                object ret = com.AS_GetParams(ProviderName, ref OwnerData);
-                return ret;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -272,8 +266,7 @@ namespace KAcPlanHBD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                object ret = com.AS_GetParams(ProviderName, ref OwnerData);
-                return ret;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -290,8 +283,7 @@ namespace KAcPlanHBD
             try
             {
 
-                object ret = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return ret;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -300,8 +292,7 @@ namespace KAcPlanHBD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                object ret = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return ret;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -554,9 +545,7 @@ namespace KAcPlanHBD
             try
             {
                 lDataIN = (object[])pDataIN;
-                int rdt = com.GenerarRMT(lDataIN);
-
-                return rdt;
+                return com.GenerarRMT(lDataIN);
             }
             catch (FaultException ex)
             {
