@@ -381,11 +381,11 @@ namespace KAcPlanHBD
 
                 // The input must be an object[]. Any other type throws here and is reported as a
                 // COMException.
-                object[] lParams_1 = (object[])p_data_in;
-                object[] lParams_2;
+                object[] lDataIN = (object[])p_data_in;
+                object[] lDataOUT;
 
-                int value = com.ProgramLogin(lParams_1, out lParams_2, out p_txtError);
-                p_data_out = lParams_2;
+                int value = com.ProgramLogin(lDataIN, out lDataOUT, out p_txtError);
+                p_data_out = lDataOUT;
 
                 return value;
             }
@@ -421,17 +421,17 @@ namespace KAcPlanHBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] lp_pDataIN;
+            object[] lDataIN;
             if (pDataIN is System.DBNull)
-                lp_pDataIN = new object[] { "" };
+                lDataIN = new object[] { "" };
             else
-                lp_pDataIN = (object[])pDataIN;
+                lDataIN = (object[])pDataIN;
 
             try
             {
-                object[] lParams_2;
-                int rdt = com.Generic(lp_pDataIN, out lParams_2);
-                pDataOUT = lParams_2;
+                object[] lDataOUT;
+                int rdt = com.Generic(lDataIN, out lDataOUT);
+                pDataOUT = lDataOUT;
 
                 return rdt;
             }
